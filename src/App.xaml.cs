@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Forms;
-using MahApps.Metro.Controls.Dialogs;
 using Newtonsoft.Json.Linq;
 using YAWD.BL.Services;
 using YAWD.Data;

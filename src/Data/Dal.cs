@@ -354,14 +354,14 @@ namespace YAWD.Data
         /// </summary>
         public IList<string> GetEnabledResolutions()
         {
-            // Returns null rather than an empty list when the table has no rows, and callers must
-            // handle that. All names are returned, whatever their Enabled flag.
+            // Returns null rather than an empty list when no resolution is enabled, and callers
+            // must handle that.
             List<string> resolutions = null;
             using (var sqLiteConnection = new SQLiteConnection(_connectionString))
             {
                 var sqLiteCommand = sqLiteConnection.CreateCommand();
                 sqLiteCommand.CommandType = CommandType.Text;
-                sqLiteCommand.CommandText = string.Format("Select Name from Resolution");
+                sqLiteCommand.CommandText = string.Format("Select Name from Resolution WHERE Enabled=1");
                 sqLiteConnection.Open();
                 using (var rdr = sqLiteCommand.ExecuteReader())
                 {

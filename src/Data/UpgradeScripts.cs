@@ -4,10 +4,7 @@ using System.Xml.Serialization;
 using MahApps.Metro;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using YAWD.Data.Model;
 using YAWD.Properties;
-using FolderType = YAWD.Data.Model.FolderType;
-using Resolution = YAWD.Data.Model.Resolution;
 
 namespace YAWD.Data
 {

@@ -177,7 +177,7 @@ namespace YAWD.UserControls
 
         private void btnGetAll_Click(object sender, RoutedEventArgs e)
         {
-            var win = new MessageBoxYesNo("Do you really want to get all the image ?");
+            var win = new MessageBoxYesNo("Do you really want to get all the image ?", true, false);
             var res = win.ShowDialog();
             if (res != null)
                 if ((bool)res)

@@ -29,7 +29,7 @@ namespace YAWD.BL.Services
                 Version newVersion = null;
                 SyndicationItem newVersionItem = null;
                 reader = XmlReader.Create(
-                    "http://updates.example/feeds/posts/default");
+                    Properties.Settings.Default.UpdateFeedUrl);
                 var feed =
                     SyndicationFeed.Load(reader);
                 if (feed != null)
