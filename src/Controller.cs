@@ -112,10 +112,12 @@ namespace YAWD {
         }
 
         public void ProcessKey(Keys key) {
-            // Each key is appended by its Keys name, which is uppercase for letters, hence ToUpper
-            // on the password. Contains lets wrong keystrokes come before the password.
-            AllKeys.Append(key);
-            if (AllKeys.ToString().Contains(Settings.ScreenSaverPassword.ToUpper()))
+            // Each key is appended as the character it types without Shift, uppercase for letters,
+            // and the password is read key by key in the same form, so digits, spaces and
+            // punctuation match. Contains lets wrong keystrokes come before the password.
+            var keyChar = InterceptKeys.KeyChar((int) key);
+            if (keyChar != '\0') AllKeys.Append(keyChar);
+            if (AllKeys.ToString().Contains(InterceptKeys.KeyChars(Settings.ScreenSaverPassword)))
                 StopScreenSaver();
         }
 

@@ -55,10 +55,10 @@ namespace YAWD.Data
                 var appSettings =  (AppSettingsSection)configuration.GetSection("appSettings");
                 if (appSettings!=null)
                 {
-                    // Builds the new connection string by swapping the old file path for the
-                    // fallback path inside the config connection string. The result is saved to
+                    // Builds the new connection string by swapping the missing file path for the
+                    // fallback path inside the connection string in use. The result is saved to
                     // user settings so later launches find the fallback file directly.
-                    Properties.Settings.Default.DatabasePath = configuration.ConnectionStrings.ConnectionStrings["YawdContext"].ConnectionString.Replace(_connectionString.ParseConnectionString(), fullFilePath);
+                    Properties.Settings.Default.DatabasePath = _connectionString.Replace(_connectionString.ParseConnectionString(), fullFilePath);
                     Properties.Settings.Default.Save();
                     _connectionString = Properties.Settings.Default.DatabasePath;
                 }

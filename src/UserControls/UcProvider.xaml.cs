@@ -180,7 +180,7 @@ namespace YAWD.UserControls
             var win = new MessageBoxYesNo("Do you really want to get all the image ?", true, false);
             var res = win.ShowDialog();
             if (res != null)
-                if ((bool)res)
+                if ((bool)res && _updateWorker == null)
                 {
                     try
                     {
@@ -188,16 +188,18 @@ namespace YAWD.UserControls
                     }
                     catch (Exception) { }
                     ShowProgressBar();
-                    var worker = new BackgroundWorker();
-                    worker.DoWork += worker_DoWork;
-                    worker.RunWorkerCompleted += worker_RunWorkerCompleted;
-                    worker.RunWorkerAsync();
+                    _updateWorker = new BackgroundWorker();
+                    _updateWorker.DoWork += worker_DoWork;
+                    _updateWorker.RunWorkerCompleted += worker_RunWorkerCompleted;
+                    _updateWorker.RunWorkerAsync();
                 }
         }
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             HideProgressbar();
+            _updateWorker = null;
+            if (e.Error != null) new MessageBoxYesNo(e.Error.Message, false, true).ShowDialog();
         }
 
         private void HideProgressbar()
@@ -242,8 +244,8 @@ namespace YAWD.UserControls
 
         public void Update()
         {
-            // A non-null _updateWorker means an update is running, so a second call does nothing.
-            // The field is cleared on completion and on cancel.
+            // A non-null _updateWorker means an update or a get-all is running, so a second call
+            // does nothing. The field is cleared when that worker completes, even after a cancel.
             if (_updateWorker == null)
             {
                 try
@@ -278,6 +280,7 @@ namespace YAWD.UserControls
             HideProgressbar();
             // Clearing the field re-enables Update.
             _updateWorker = null;
+            if (e.Error != null) new MessageBoxYesNo(e.Error.Message, false, true).ShowDialog();
         }
 
         private void updateWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -308,12 +311,8 @@ namespace YAWD.UserControls
         {
             HideProgressbar();
             // The buttons are restored right away. The worker's completion handler runs
-            // HideProgressbar again later.
+            // HideProgressbar again later, and only then can a new run start.
             _provider.CancelAsync();
-
-            // Update can be started again immediately, even before the cancelled worker has
-            // finished.
-            _updateWorker = null;
         }
 
         private void Expander_Expanded(object sender, RoutedEventArgs e)

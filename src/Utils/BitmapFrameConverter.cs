@@ -13,6 +13,7 @@ namespace YAWD.Utils
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            FileStream stream = null;
             try
             {
                 var filename = value as string;
@@ -22,7 +23,7 @@ namespace YAWD.Utils
 
                     bi.BeginInit();
                     // The converter opens its own stream so it can close it right after loading.
-                    bi.StreamSource = new FileStream(filename, FileMode.Open, FileAccess.Read);
+                    bi.StreamSource = stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                     // This matches the 200-pixel item width, so only a thumbnail-sized bitmap is
                     // held in memory.
                     bi.DecodePixelWidth = 200;
@@ -42,7 +43,8 @@ namespace YAWD.Utils
             catch (Exception)
             {
                 // A missing or undecodable file yields UnsetValue, and the item shows no image
-                // instead of throwing.
+                // instead of throwing. A stream already opened is closed so the file stays free.
+                stream?.Dispose();
                 return DependencyProperty.UnsetValue;
             }
         }

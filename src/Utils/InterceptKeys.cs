@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace YAWD.Utils
@@ -12,6 +13,7 @@ namespace YAWD.Utils
         public delegate IntPtr LowLevelKeyboardProc(int nCode, IntPtr wParam, IntPtr lParam);
 
         private const int WhKeyboardLl = 13;
+        private const uint MapvkVkToChar = 2;
         public const int WmKeydown = 0x0100;
 
         /// <summary>
@@ -26,6 +28,29 @@ namespace YAWD.Utils
                 return SetWindowsHookEx(WhKeyboardLl, proc, GetModuleHandle(curModule.ModuleName), 0);
             }
         }
+
+        /// <summary>
+        /// The character that the key types without Shift on the current layout (uppercase for a
+        /// letter), or '\0' for a key that types none, such as Shift.
+        /// </summary>
+        public static char KeyChar(int vkCode)
+        {
+            return (char)MapVirtualKey((uint)vkCode, MapvkVkToChar);
+        }
+
+        /// <summary>
+        /// The text as its keys type it one by one: each character becomes KeyChar of its key.
+        /// </summary>
+        public static string KeyChars(string text)
+        {
+            return new string(text.Select(c => KeyChar(VkKeyScan(c) & 0xff)).ToArray());
+        }
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern uint MapVirtualKey(uint uCode, uint uMapType);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern short VkKeyScan(char ch);
 
         [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern IntPtr SetWindowsHookEx(int idHook, LowLevelKeyboardProc lpfn, IntPtr hMod, uint dwThreadId);

@@ -58,6 +58,9 @@ namespace YAWD.Windows
             _isPrimary = isPrimary;
             _controller = c;
             DataContext = _controller;
+            // The crossfade animations are reused for every slide, so their handlers are added once.
+            _fadeOut.Completed += fadeIN_Completed;
+            _fadeIn.Completed += fadeIN_Completed;
             var first = WallPaperServices.GetRandomScreenSaver();
             FirstImg.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(first, UriKind.RelativeOrAbsolute));
             FirstImg.Stretch = System.Windows.Media.Stretch.Fill;
@@ -65,7 +68,7 @@ namespace YAWD.Windows
             // Secondary screens stop here, so their focus timer stays null.
             if (!_isPrimary) return;
 
-            _windowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            _windowHandle = new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle();
             _focusDispatcherTimertimer = new DispatcherTimer();
 
             DateTime now = DateTime.Now;
@@ -125,9 +128,13 @@ namespace YAWD.Windows
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // Detach the slide timer so no image swap starts on a closing window.
+            // Detach the slide timer so no image swap starts on a closing window, stop the focus
+            // timer and release the counters.
             _timer.Stop();
             _timer.Tick -= _timer_Tick;
+            _focusDispatcherTimertimer?.Stop();
+            _cpuUsage.Dispose();
+            _memoryUsage.Dispose();
         }
 
         private void SlideShow()
@@ -184,12 +191,10 @@ namespace YAWD.Windows
             _fadeOut.From = 1.0;
             _fadeOut.To = 0.0;
             _fadeOut.Duration = TimeSpan.FromSeconds(crossFadeTime);
-            _fadeOut.Completed += fadeIN_Completed;
 
             _fadeIn.From = 0.0;
             _fadeIn.To = 1.0;
             _fadeIn.Duration = TimeSpan.FromSeconds(crossFadeTime);
-            _fadeIn.Completed += fadeIN_Completed;
 
             // set the image source...
             _secondImage = WallPaperServices.GetRandomScreenSaver();

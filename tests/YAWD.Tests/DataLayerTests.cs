@@ -98,6 +98,39 @@ namespace YAWD.Tests
             WallPaperServices.AddExcludeWallPaper(excluded);
             for (var i = 0; i < 10; i++)
                 Assert.Equal(kept, WallPaperServices.GetRandomWallpaper());
+
+            WallPaperServices.AddScreenSaverFolder(_folder);
+            Assert.Equal(kept, WallPaperServices.GetRandomScreenSaver());
+            WallPaperServices.AddExcludeWallPaper(kept);
+            Assert.Equal(string.Empty, WallPaperServices.GetRandomWallpaper());
+            Assert.Equal(string.Empty, WallPaperServices.GetRandomScreenSaver());
+        }
+
+        [Fact]
+        public void MissingSavedDatabaseFallsBackToDocumentsAndSavesThatPath()
+        {
+            TestDatabase.Shipped();
+            var home = Environment.GetEnvironmentVariable("HOME");
+            try
+            {
+                Environment.SetEnvironmentVariable("HOME", _folder);
+                var fallback = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify), "Yawd", "Yawd.db");
+                Directory.CreateDirectory(Path.GetDirectoryName(fallback));
+                File.Copy(TestDatabase.DbPath, fallback);
+                Properties.Settings.Default.DatabasePath = "Data Source=" + Path.Combine(_folder, "gone.db");
+
+                Activator.CreateInstance(typeof(Dal), true);
+
+                Assert.Equal("Data Source=" + fallback, Properties.Settings.Default.DatabasePath);
+                Assert.Equal(Properties.Settings.Default.DatabasePath, Dal.ConnectionString);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", home);
+                File.Delete(System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath);
+                Properties.Settings.Default.DatabasePath = "Data Source=" + TestDatabase.DbPath;
+                Activator.CreateInstance(typeof(Dal), true);
+            }
         }
 
         [Fact]

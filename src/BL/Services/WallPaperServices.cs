@@ -96,17 +96,17 @@ namespace YAWD.BL.Services
                     finalList.AddRange(dirInfo.GetFiles("*.jpeg", SearchOption.AllDirectories));
                 }
 
-            // An excluded pick triggers a full rescan and new pick, so if every image is excluded
-            // the recursion never stops.
-            if (finalList.Count > 0)
+            // An excluded pick is dropped and another is drawn from the rest, so when every image
+            // is excluded the result is empty, as for folders without images.
+            // A new Random per call is seeded from the clock, so calls made very close
+            // together can pick the same image.
+            var rnd = new Random();
+            while (finalList.Count > 0)
             {
-                // A new Random per call is seeded from the clock, so calls made very close
-                // together can pick the same image.
-                var rnd = new Random();
-                var resultPath = ((FileInfo)finalList[rnd.Next(0, finalList.Count)]).FullName;
-                return GetExcludeWallPaper(resultPath) == 0
-                    ? resultPath
-                    : GetRandomWallpaper(); //recursive to get a non excluded
+                var index = rnd.Next(0, finalList.Count);
+                var resultPath = ((FileInfo)finalList[index]).FullName;
+                if (GetExcludeWallPaper(resultPath) == 0) return resultPath;
+                finalList.RemoveAt(index);
             }
             return string.Empty;
         }
@@ -133,13 +133,13 @@ namespace YAWD.BL.Services
                     finalList.AddRange(dirInfo.GetFiles("*.jpeg", SearchOption.AllDirectories));
                 }
 
-            if (finalList.Count > 0)
+            var rnd = new Random();
+            while (finalList.Count > 0)
             {
-                var rnd = new Random();
-                var resultPath = ((FileInfo)finalList[rnd.Next(0, finalList.Count)]).FullName;
-                return GetExcludeWallPaper(resultPath) == 0
-                    ? resultPath
-                    : GetRandomScreenSaver(); //recursive to get a non excluded
+                var index = rnd.Next(0, finalList.Count);
+                var resultPath = ((FileInfo)finalList[index]).FullName;
+                if (GetExcludeWallPaper(resultPath) == 0) return resultPath;
+                finalList.RemoveAt(index);
             }
             return string.Empty;
         }
