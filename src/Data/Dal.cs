@@ -773,7 +773,7 @@ namespace YAWD.Data
         /// resolution if that name is already present. Running this step twice therefore leaves the
         /// data unchanged.
         /// </summary>
-        public void UpgradeDb0To2()
+        public void UpgradeDb1To2()
         {
             using (var sqLiteConnection = new SQLiteConnection(_connectionString))
             {
@@ -798,7 +798,7 @@ namespace YAWD.Data
         /// <summary>
         /// Add Type column to IncludedFolder
         /// </summary>
-        public void UpgradeDb0To3()
+        public void UpgradeDb2To3()
         {
             using (var sqLiteConnection = new SQLiteConnection(_connectionString))
             {
@@ -818,7 +818,7 @@ namespace YAWD.Data
         /// Sqlite doesn't support DROP COLUMN .. !!
         /// This command does remove an unecessary column
         /// </summary>
-        public void UpgradeDb0To4()
+        public void UpgradeDb3To4()
         {
             using (var sqLiteConnection = new SQLiteConnection(_connectionString))
             {

@@ -37,9 +37,9 @@ namespace YAWD.Tests
         public static Dal Upgrade(Dal dal)
         {
             dal.UpgradeDb0To1();
-            dal.UpgradeDb0To2();
-            dal.UpgradeDb0To3();
-            dal.UpgradeDb0To4();
+            dal.UpgradeDb1To2();
+            dal.UpgradeDb2To3();
+            dal.UpgradeDb3To4();
             return dal;
         }
 

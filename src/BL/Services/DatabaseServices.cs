@@ -114,29 +114,29 @@ namespace YAWD.BL.Services
                 case null:
                     instance.CreateConfigurationTable();
                     instance.UpgradeDb0To1();
-                    instance.UpgradeDb0To2();
-                    instance.UpgradeDb0To3();
-                    instance.UpgradeDb0To4();
+                    instance.UpgradeDb1To2();
+                    instance.UpgradeDb2To3();
+                    instance.UpgradeDb3To4();
                     return 4;
                 case "0":
                     instance.UpgradeDb0To1();
-                    instance.UpgradeDb0To2();
-                    instance.UpgradeDb0To3();
-                    instance.UpgradeDb0To4();
+                    instance.UpgradeDb1To2();
+                    instance.UpgradeDb2To3();
+                    instance.UpgradeDb3To4();
                     return 4;
                 // Each case starts at the first step not yet applied and falls through the rest;
                 // the steps must keep this order.
                 case "1":
-                    instance.UpgradeDb0To2();
-                    instance.UpgradeDb0To3();
-                    instance.UpgradeDb0To4();
+                    instance.UpgradeDb1To2();
+                    instance.UpgradeDb2To3();
+                    instance.UpgradeDb3To4();
                     return 4;
                 case "2":
-                    instance.UpgradeDb0To3();
-                    instance.UpgradeDb0To4();
+                    instance.UpgradeDb2To3();
+                    instance.UpgradeDb3To4();
                     return 4;
                 case "3":
-                    instance.UpgradeDb0To4();
+                    instance.UpgradeDb3To4();
                     return 4;
                 // An unrecognised version string is left unchanged yet reported as 1.
                 default:
