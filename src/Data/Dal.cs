@@ -472,7 +472,7 @@ namespace YAWD.Data
             // callers never see an exception from here.
             try
             {
-                var ipFormDb = string.Empty;
+                var ipFromDb = string.Empty;
                 using (var sqLiteConnection = new SQLiteConnection(_connectionString))
                 {
                     using (var sqLiteCommand = sqLiteConnection.CreateCommand())
@@ -485,7 +485,7 @@ namespace YAWD.Data
                             if (rdr.HasRows)
                             {
                                 rdr.Read();
-                                if (!rdr.IsDBNull(0)) ipFormDb = rdr.GetString(0);
+                                if (!rdr.IsDBNull(0)) ipFromDb = rdr.GetString(0);
                             }
                         }
                     }
@@ -494,8 +494,8 @@ namespace YAWD.Data
                 Regex checkIpRegex =
                     new Regex(
                         @"^(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[0-9]{1,2})(\.(25[0-5]|2[0-4][0-9]|1[0-9][0-9]|[0-9]{1,2})){3}$");
-                if (string.IsNullOrWhiteSpace(ipFormDb) || ipFormDb.StartsWith("203.0.113.")
-                    || !checkIpRegex.IsMatch(ipFormDb))
+                if (string.IsNullOrWhiteSpace(ipFromDb) || ipFromDb.StartsWith("203.0.113.")
+                    || !checkIpRegex.IsMatch(ipFromDb))
                 {
                     // An empty result is not stored, so the next call tries the lookup again
                     // instead of reading back an empty value.
@@ -507,7 +507,7 @@ namespace YAWD.Data
                     }
                     return string.Empty;
                 }
-                return ipFormDb;
+                return ipFromDb;
             }
             catch (Exception)
             {
@@ -556,7 +556,7 @@ namespace YAWD.Data
         {
             // Returns null when the table is empty. Enabled is read with GetBoolean, matching the
             // boolean column created by the upgrades.
-            List<Resolution> resAdnResolutions = null;
+            List<Resolution> resolutions = null;
             using (var sqLiteConnection = new SQLiteConnection(_connectionString))
             {
                 var sqLiteCommand = sqLiteConnection.CreateCommand();
@@ -567,21 +567,21 @@ namespace YAWD.Data
                 {
                     if (rdr.HasRows)
                     {
-                        resAdnResolutions = new List<Resolution>();
+                        resolutions = new List<Resolution>();
                         while (rdr.Read())
                         {
-                            var resAndResolution = new Resolution
+                            var resolution = new Resolution
                             {
                                 Id = rdr.GetString(0),
                                 Name = rdr.GetString(1),
                                 Enabled = rdr.GetBoolean(2)
                             };
-                            resAdnResolutions.Add(resAndResolution);
+                            resolutions.Add(resolution);
                         }
                     }
                 }
             }
-            return resAdnResolutions;
+            return resolutions;
         }
         /// <summary>
         /// Insert donate value in configuration

@@ -29,8 +29,7 @@ namespace YAWD.BL.Services
 
                 // The connection string is expected to be "Data Source=<path>" only; any other
                 // keys would stay inside the file path.
-                var statrIndex = "Data Source=";
-                var dbfilePath = strConnectionString.Replace(statrIndex, "");
+                var dbfilePath = strConnectionString.Replace("Data Source=", "");
                 dbfilePath = dbfilePath.Replace('"', ' ').Trim();
                 // Throws if the path has no directory separator, which the catch turns into a
                 // false result.
