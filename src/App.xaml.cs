@@ -101,10 +101,10 @@ namespace YAWD {
                     if (key == Keys.Help) return (IntPtr) 1;
                     if (key == Keys.Sleep) return (IntPtr) 1;
                     if (key == Keys.Apps) return (IntPtr) 1;
-                    if ((int) key >= (int) Keys.KanaMode && (int) key <= (int) Keys.HanjaMode) return (IntPtr) 1;
-                    if ((int) key >= (int) Keys.IMEConvert && (int) key <= (int) Keys.IMEModeChange) return (IntPtr) 1;
-                    if ((int) key >= (int) Keys.BrowserBack && (int) key <= (int) Keys.BrowserHome) return (IntPtr) 1;
-                    if ((int) key >= (int) Keys.MediaNextTrack && (int) key <= (int) Keys.OemClear) return (IntPtr) 1;
+                    if (key >= Keys.KanaMode && key <= Keys.HanjaMode) return (IntPtr) 1;
+                    if (key >= Keys.IMEConvert && key <= Keys.IMEModeChange) return (IntPtr) 1;
+                    if (key >= Keys.BrowserBack && key <= Keys.BrowserHome) return (IntPtr) 1;
+                    if (key >= Keys.MediaNextTrack && key <= Keys.OemClear) return (IntPtr) 1;
 
                     // Only key-down reaches ProcessKey, so a single press is handled once even
                     // though its key-up is swallowed as well.

@@ -181,7 +181,7 @@ namespace YAWD.Data
                 using (var sqLiteCommand = sqLiteConnection.CreateCommand())
                 {
                     sqLiteCommand.CommandType = CommandType.Text;
-                    sqLiteCommand.CommandText = string.Format("INSERT INTO IncludedFolder (Id,FolderPath,FolderType) VALUES(@param1,@param2,@param3)");
+                    sqLiteCommand.CommandText = "INSERT INTO IncludedFolder (Id,FolderPath,FolderType) VALUES(@param1,@param2,@param3)";
                     // The Guid is bound as a string parameter to fill the text Id column.
                     var parameter0 = new SQLiteParameter("@param1", DbType.String) { Value = Guid.NewGuid() };
                     var parameter1 = new SQLiteParameter("@param2", DbType.String) { Value = folderPath };
@@ -209,7 +209,7 @@ namespace YAWD.Data
                     sqLiteCommand.CommandType = CommandType.Text;
                     // Rows with a NULL FolderType are also deleted, so a folder saved before the
                     // type column existed is removed whatever type is passed.
-                    sqLiteCommand.CommandText = string.Format("Delete from IncludedFolder where FolderPath=@param1 AND (FolderType=@param2 OR FolderType IS NULL)");
+                    sqLiteCommand.CommandText = "Delete from IncludedFolder where FolderPath=@param1 AND (FolderType=@param2 OR FolderType IS NULL)";
                     var parameter1 = new SQLiteParameter("@param1", DbType.String) { Value = folderPath };
                     var parameter2 = new SQLiteParameter("@param2", DbType.String) { Value = folderType };
                     sqLiteCommand.Parameters.Add(parameter1);
@@ -290,10 +290,10 @@ namespace YAWD.Data
                     sqLiteCommand.CommandType = CommandType.Text;
                     // Rows with a NULL FolderType count as a match for any type, in the same way
                     // as in DeleteIncludeFolder.
-                    sqLiteCommand.CommandText = string.Format(@"Select Count(*) 
+                    sqLiteCommand.CommandText = @"Select Count(*) 
                                                     FROM IncludedFolder 
                                                     WHERE FolderPath=@param1 
-                                                    AND (FolderType IS NULL OR FolderType=@param2)");
+                                                    AND (FolderType IS NULL OR FolderType=@param2)";
                     var parameter1 = new SQLiteParameter("@param1", DbType.String) { Value = folderPath };
                     var parameter2 = new SQLiteParameter("@param2", DbType.String) { Value = folderType };
                     sqLiteCommand.Parameters.Add(parameter1);
@@ -361,7 +361,7 @@ namespace YAWD.Data
             {
                 var sqLiteCommand = sqLiteConnection.CreateCommand();
                 sqLiteCommand.CommandType = CommandType.Text;
-                sqLiteCommand.CommandText = string.Format("Select Name from Resolution WHERE Enabled=1");
+                sqLiteCommand.CommandText = "Select Name from Resolution WHERE Enabled=1";
                 sqLiteConnection.Open();
                 using (var rdr = sqLiteCommand.ExecuteReader())
                 {
@@ -388,7 +388,7 @@ namespace YAWD.Data
                 using (var sqLiteCommand = sqLiteConnection.CreateCommand())
                 {
                     sqLiteCommand.CommandType = CommandType.Text;
-                    sqLiteCommand.CommandText = string.Format("Select Count(*) from ExcludedFiles where FilePath=@param1");
+                    sqLiteCommand.CommandText = "Select Count(*) from ExcludedFiles where FilePath=@param1";
                     sqLiteConnection.Open();
                     var parameter1 = new SQLiteParameter("@param1", DbType.String) { Value = filepath };
                     sqLiteCommand.Parameters.Add(parameter1);
@@ -420,7 +420,7 @@ namespace YAWD.Data
             {
                 var sqLiteCommand = sqLiteConnection.CreateCommand();
                 sqLiteCommand.CommandType = CommandType.Text;
-                sqLiteCommand.CommandText = string.Format("Select FolderPath from IncludedFolder WHERE FolderType IS NULL OR FolderType='Wallpaper'");
+                sqLiteCommand.CommandText = "Select FolderPath from IncludedFolder WHERE FolderType IS NULL OR FolderType='Wallpaper'";
                 sqLiteConnection.Open();
                 using (var rdr = sqLiteCommand.ExecuteReader())
                 {
@@ -447,7 +447,7 @@ namespace YAWD.Data
             {
                 var sqLiteCommand = sqLiteConnection.CreateCommand();
                 sqLiteCommand.CommandType = CommandType.Text;
-                sqLiteCommand.CommandText = string.Format("Select FolderPath from IncludedFolder WHERE FolderType='ScreenSaver'");
+                sqLiteCommand.CommandText = "Select FolderPath from IncludedFolder WHERE FolderType='ScreenSaver'";
                 sqLiteConnection.Open();
                 using (var rdr = sqLiteCommand.ExecuteReader())
                 {
@@ -561,7 +561,7 @@ namespace YAWD.Data
             {
                 var sqLiteCommand = sqLiteConnection.CreateCommand();
                 sqLiteCommand.CommandType = CommandType.Text;
-                sqLiteCommand.CommandText = string.Format("Select Id,Name,Enabled from Resolution");
+                sqLiteCommand.CommandText = "Select Id,Name,Enabled from Resolution";
                 sqLiteConnection.Open();
                 using (var rdr = sqLiteCommand.ExecuteReader())
                 {

@@ -73,7 +73,7 @@ namespace YAWD.Windows
 
             DateTime now = DateTime.Now;
             if(_controller.Settings.DisplayDate) DisplayDate.Text = now.ToLongDateString();
-            if(_controller.Settings.DisplayTime) DisplayTime.Text = DisplayTime.Text = now.ToString("T");
+            if(_controller.Settings.DisplayTime) DisplayTime.Text = now.ToString("T");
             // Available MBytes divided by 1024 gives gigabytes, e.g. 6144 MB shows as 6 Gb.
             if (_controller.Settings.DisplayMemory) TopLeftText.Text = $"Free Ram : {_memoryUsage.NextValue() / 1024f} Gb";
             // The first NextValue of the processor-time counter returns 0. This read primes it, so
