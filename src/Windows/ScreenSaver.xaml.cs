@@ -27,7 +27,7 @@ namespace YAWD.Windows
         const int MaxTransitionTime = 14;
         const int MinCrossFadeTime = 3;
         const int MaxCrossFadeTime = 6;
-        readonly DispatcherTimer _focusDispatcherTimertimer;
+        readonly DispatcherTimer _focusDispatcherTimer;
         readonly DispatcherTimer _timer = new DispatcherTimer();
         readonly DoubleAnimation _fadeOut = new DoubleAnimation();
         readonly DoubleAnimation _fadeIn = new DoubleAnimation();
@@ -51,16 +51,16 @@ namespace YAWD.Windows
         /// Each screen gets a window showing a random first image. Only the primary one gets the
         /// window handle, focus timer and text overlays.
         /// </summary>
-        public ScreenSaver(Controller c, bool isPrimary)
+        public ScreenSaver(Controller controller, bool isPrimary)
         {
             InitializeComponent();
 
             _isPrimary = isPrimary;
-            _controller = c;
+            _controller = controller;
             DataContext = _controller;
             // The crossfade animations are reused for every slide, so their handlers are added once.
-            _fadeOut.Completed += fadeIN_Completed;
-            _fadeIn.Completed += fadeIN_Completed;
+            _fadeOut.Completed += Fade_Completed;
+            _fadeIn.Completed += Fade_Completed;
             var first = WallPaperServices.GetRandomScreenSaver();
             FirstImg.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(first, UriKind.RelativeOrAbsolute));
             FirstImg.Stretch = System.Windows.Media.Stretch.Fill;
@@ -69,7 +69,7 @@ namespace YAWD.Windows
             if (!_isPrimary) return;
 
             _windowHandle = new System.Windows.Interop.WindowInteropHelper(this).EnsureHandle();
-            _focusDispatcherTimertimer = new DispatcherTimer();
+            _focusDispatcherTimer = new DispatcherTimer();
 
             DateTime now = DateTime.Now;
             if(_controller.Settings.DisplayDate) DisplayDate.Text = now.ToLongDateString();
@@ -98,9 +98,9 @@ namespace YAWD.Windows
             if (_isPrimary)
             {
                 // Once a second, refresh the clock, date and counters, then pull focus back.
-                _focusDispatcherTimertimer.Interval = new TimeSpan(0, 0, 0, 1);
-                _focusDispatcherTimertimer.Tick += focusDispatcherTimertimer_Tick;
-                _focusDispatcherTimertimer.Start();
+                _focusDispatcherTimer.Interval = new TimeSpan(0, 0, 0, 1);
+                _focusDispatcherTimer.Tick += focusDispatcherTimer_Tick;
+                _focusDispatcherTimer.Start();
             }
 
             WindowState = WindowState.Maximized;
@@ -115,7 +115,7 @@ namespace YAWD.Windows
         /// <summary>
         /// Gestion du timer permettant de garder le focus lors des sauvegarde d'écran
         /// </summary>
-        void focusDispatcherTimertimer_Tick(object sender, EventArgs e)
+        void focusDispatcherTimer_Tick(object sender, EventArgs e)
         {
             DateTime now = DateTime.Now;
             if (_controller.Settings.DisplayTime) DisplayTime.Text = now.ToString("T");
@@ -132,7 +132,7 @@ namespace YAWD.Windows
             // timer and release the counters.
             _timer.Stop();
             _timer.Tick -= _timer_Tick;
-            _focusDispatcherTimertimer?.Stop();
+            _focusDispatcherTimer?.Stop();
             _cpuUsage.Dispose();
             _memoryUsage.Dispose();
         }
@@ -152,7 +152,7 @@ namespace YAWD.Windows
         /// Copies the new image into FirstImg, so the next crossfade starts from the picture
         /// already on screen. That fade restarts FirstImg at full opacity.
         /// </summary>
-        private void fadeIN_Completed(object sender, EventArgs e)
+        private void Fade_Completed(object sender, EventArgs e)
         {
             // swap the images...
             FirstImg.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(_secondImage, UriKind.RelativeOrAbsolute));
