@@ -24,9 +24,9 @@ namespace YAWD.Utils
                     bi.BeginInit();
                     // The converter opens its own stream so it can close it right after loading.
                     bi.StreamSource = stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                    // This matches the 200-pixel item width, so only a thumbnail-sized bitmap is
-                    // held in memory.
-                    bi.DecodePixelWidth = 200;
+                    // This matches the item width, so only a thumbnail-sized bitmap is held in
+                    // memory.
+                    bi.DecodePixelWidth = (int)DecodePixelWidth;
                     // OnLoad decodes the whole file during EndInit. That allows the stream to be
                     // disposed below without holding a lock on the file, so Delete can remove it.
                     bi.CacheOption = BitmapCacheOption.OnLoad;
