@@ -64,7 +64,7 @@ namespace YAWD {
                 }
 
                 if (isAltPressed && isCtrlPressed && key == Keys.O && !Controller.IsScreenSaverRunning && (int) wParam == InterceptKeys.WmKeydown) {
-                    Controller.ShowMainWindows();
+                    Controller.ShowMainWindow();
                     return (IntPtr) 1;
                 }
 

@@ -15,7 +15,7 @@ namespace YAWD {
     public class Controller {
         private readonly DispatcherTimer _screenSaverTimer = new DispatcherTimer();
         private MainWindow _mainWindow;
-        private List<ScreenSaver> _screenSaversWindow = new List<ScreenSaver>();
+        private List<ScreenSaver> _screenSaverWindows = new List<ScreenSaver>();
 
         public bool IsScreenSaverRunning { get; set; }
 
@@ -74,7 +74,7 @@ namespace YAWD {
             }
         }
 
-        public void ShowMainWindows() {
+        public void ShowMainWindow() {
             _mainWindow.Show();
             _mainWindow.Activate();
             _mainWindow.WindowState = _mainWindow.CurrentWindowState;
@@ -93,17 +93,17 @@ namespace YAWD {
                     Topmost = true
                 };
                 win.Show();
-                _screenSaversWindow.Add(win);
+                _screenSaverWindows.Add(win);
             }
             IsScreenSaverRunning = true;
         }
 
         public void StopScreenSaver() {
-            foreach (var window in _screenSaversWindow)
+            foreach (var window in _screenSaverWindows)
                 window.Close();
 
             // A fresh list, so closed windows are not closed again on the next stop.
-            _screenSaversWindow = new List<ScreenSaver>();
+            _screenSaverWindows = new List<ScreenSaver>();
 
             IsScreenSaverRunning = false;
             // Cleared so keys typed in this session cannot complete the password next time.

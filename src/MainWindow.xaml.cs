@@ -61,7 +61,7 @@ namespace YAWD
         }
 
         /// <summary>
-        /// The last state that was not minimized, restored by Controller.ShowMainWindows.
+        /// The last state that was not minimized, restored by Controller.ShowMainWindow.
         /// </summary>
         public WindowState CurrentWindowState { get; private set; }
 
@@ -245,7 +245,7 @@ namespace YAWD
 
         private void OpenApp_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            _controller.ShowMainWindows();
+            _controller.ShowMainWindow();
         }
 
         private void MainWindow_OnStateChanged(object sender, EventArgs e)
